@@ -406,7 +406,7 @@ namespace CostCenterReadout
             bool isShortHeader = false;
             List<string[]> rows = new List<string[]>();
             CsvImport.CsvFileReader reader = new CsvImport.CsvFileReader();
-            reader.yIORTPK1J(filePath, out rows);
+            reader.ReadFile(filePath, out rows);
             List < ReadoutCostCenterData.TrialBallanceAccount> accounts = new List<ReadoutCostCenterData.TrialBallanceAccount>();
             // The header line must be exactly one of the two headers once joined with ';'. Any
             // extra header cells make this check fail.
@@ -514,7 +514,7 @@ namespace CostCenterReadout
 
             List<string[]> lines = new List<string[]>();
             CsvFileReader reader = new CsvFileReader();
-            reader.yIORTPK1J(susaPath, out lines);
+            reader.ReadFile(susaPath, out lines);
             // The EA file is read again here to get the account names. Its first line must start
             // with "EA".
             if (!string.Join(";", lines[0]).StartsWith(TrialBalancePrefix))
