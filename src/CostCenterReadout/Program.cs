@@ -480,10 +480,8 @@ namespace CostCenterReadout
                         }
                     }
                     // Maps a calendar month to a fiscal month from 1 to 12. With a start month of
-                    // 4, April gives |4-4|%12+1 = 1 and May gives |4-5|%12+1 = 2. Because Math.Abs
-                    // is taken before the modulo, months before the start month count backwards:
-                    // March gives |4-3|%12+1 = 2, the same slot as May.
-                    int fiscalMonth = Math.Abs(settings.FiscalYearStartingMonth - postingMonth) % 12 + 1;
+                    // 4, April gives (4-4+12)%12+1 = 1, May 2 and March (3-4+12)%12+1 = 12.
+                    int fiscalMonth = (postingMonth - settings.FiscalYearStartingMonth + 12) % 12 + 1;
                     // Balance is debit minus credit. The debit column is at 4 and the credit
                     // column at 5, both shifted by the column offset.
                     double balance = ParseAmount(rows[line][4 + columnOffset]) - ParseAmount(rows[line][5 + columnOffset]);
