@@ -25,6 +25,9 @@ namespace CostCenterReadout
 
         public static string CurrentStatus { get; set; }
 
+        // The year folders already emptied in this run.
+        static readonly HashSet<string> PreparedOutputPaths = new HashSet<string>();
+
         static void Main(string[] args)
         {
             // The German culture is set for the whole run so that culture-dependent formatting and
@@ -43,9 +46,9 @@ namespace CostCenterReadout
                     {
                         fileIndex++;
                         CurrentStatus = BuildProgressMessage(folder, folderIndex, folders, fileIndex, accountFiles);
-                        // ProcessFolder runs once per account file. The cost center and branch
-                        // files of one account file are replaced by those of the next, and each
-                        // run clears the year folder first.
+                        // ProcessFolder runs once per account file. Files of the same name from
+                        // one account file are replaced by those of the next, and the year folder
+                        // is cleared only the first time in a run.
                         ProcessFolder(folder, accountFile);
                     }
                 }
@@ -788,6 +791,11 @@ namespace CostCenterReadout
         public static void PrepareOutputFolder(string folder, int year)
         {
             string outputPath = Path.Combine(folder, year.ToString());
+            // Reports of an earlier account file of this run stay.
+            if (!PreparedOutputPaths.Add(outputPath))
+            {
+                return;
+            }
             if (Directory.Exists(outputPath))
             {
                 DirectoryInfo outputDirectory = new DirectoryInfo(outputPath);

@@ -37,6 +37,10 @@ namespace CostCenterReadout.Tests
                 string[] row = Row(Path.Combine(output, total + "_Sammelkonten_20xx.csv"), "4400");
                 Assert.Equal(new[] { "-3500,000", "-2000,000", "-1000,000", "-500,000" }, row.Skip(6).Take(4));
             }
+
+            // A second account file of the same year keeps the reports of the first.
+            ReadoutProcessor.ProcessFolder(folder, WriteFile(folder, "Buchungen2.csv", "Kontonummer", "6300;20.03.2024;7;Miete;100,00;0,00;200;"));
+            Assert.True(File.Exists(Path.Combine(output, "Kostenstelle_Verwaltung_100__Sammelkonten_20xx.csv")));
         }
 
         [Fact]
