@@ -23,8 +23,8 @@ namespace CsvImport
             try
             {
                 // FileMode.Open throws if the file is missing; that is rewrapped with the path
-                // below.
-                using (FileStream fs = new FileStream(path, FileMode.Open))
+                // below. Read access is enough, so read-only files and files open elsewhere work.
+                using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                 using (CsvReader cr = new CsvReader(fs, Encoding.Default))
                 {
                     cr.ValueSeparator = ';';

@@ -26,7 +26,11 @@ namespace CostCenterReadout.Tests
                 File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
             }
 
-            ReadoutProcessor.ProcessFolder(folder, ReadoutProcessor.FindAccountFiles(folder).Single());
+            // Another program holding the posting file open for reading does not stop the readout.
+            using (File.OpenRead(Path.Combine(folder, "Buchungen.csv")))
+            {
+                ReadoutProcessor.ProcessFolder(folder, ReadoutProcessor.FindAccountFiles(folder).Single());
+            }
 
             string output = Path.Combine(folder, "2024");
             string[] administration = Row(Path.Combine(output, "Kostenstelle_Verwaltung_100__Sammelkonten_20xx.csv"), "4400");
