@@ -288,10 +288,10 @@ namespace CostCenterReadout
             {
                 for (int month = 1; month < 13; month++)
                 {
-                    // The account list comes from nonzero postings of every cost unit in this
-                    // month. The inner scan then narrows it down to the current cost unit.
+                    // The account list comes from the current cost unit's nonzero postings in
+                    // this month.
                     IEnumerable<ReadoutCostCenterData.TrialBallanceAccount> monthAccounts = susaAccounts
-                        .Where(susaAccount => susaAccount.Month == month && susaAccount.Balance != 0.0);
+                        .Where(susaAccount => susaAccount.Month == month && susaAccount.Balance != 0.0 && susaAccount.CostUnit == costUnit);
                     int accountingYear = susaAccounts.Min(cv => cv.Year);
                     using (IEnumerator<string> accountNumbers = monthAccounts
                         .Select(account => account.Account)
@@ -526,7 +526,7 @@ namespace CostCenterReadout
             {
                 if (string.IsNullOrWhiteSpace(lines[line][0]))
                 {
-                    throw new Exception($"Keine gültige Kontonummer in Zeile {line}!");
+                    throw new Exception($"Keine gültige Kontonummer in Zeile {line + 1}!");
                 }
                 // In this mode each name gets the account number appended, so "Name__1234__",
                 // where the account name is taken from column 1.

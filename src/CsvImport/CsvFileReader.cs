@@ -30,9 +30,12 @@ namespace CsvImport
                     cr.ValueSeparator = ';';
                     cr.ValueDelimiter = '"';
                     // The first record is taken before checking HasMoreRecords, so the header row
-                    // always lands at index zero.
-                    string[] header = cr.ReadDataRecord().ToArray();
-                    rows.Add(header);
+                    // always lands at index zero. An empty file has none.
+                    string[] header = cr.ReadDataRecord()?.ToArray();
+                    if (header != null)
+                    {
+                        rows.Add(header);
+                    }
                     while (cr.HasMoreRecords)
                     {
                         header = cr.ReadDataRecord().ToArray();
