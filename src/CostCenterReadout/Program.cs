@@ -244,7 +244,7 @@ namespace CostCenterReadout
         /// <returns></returns>
         public static int GetEarliestYear(List<ReadoutCostCenterData.TrialBallanceAccount> susaAccounts)
         {
-            return susaAccounts.Min((cv => cv.Year));
+            return susaAccounts.Min(account => account.Year);
         }
 
         /// <summary>
@@ -261,8 +261,8 @@ namespace CostCenterReadout
 
             if (accounts.Count > 0)
             {
-                yearData.Year = accounts.Min(cv => cv.AccountingYear);
-                yearData.LastClosedMonth = accounts.Max(cv => cv.LastClosedMonth);
+                yearData.Year = accounts.Min(row => row.AccountingYear);
+                yearData.LastClosedMonth = accounts.Max(row => row.LastClosedMonth);
             }
             CsvExport.AccountRowExporter exporter = new CsvExport.AccountRowExporter();
             yearData.OutputData = exporter.BuildOutputRows(yearData);
@@ -277,13 +277,13 @@ namespace CostCenterReadout
             // Only cost units that have at least one nonzero balance get a report. Cost units
             // whose postings are all zero are left out.
             List<string> costUnits = susaAccounts
-                .Where(cv => !(cv.Balance == 0.0))
+                .Where(account => account.Balance != 0.0)
                 .Select(account => account.CostUnit)
                 .Distinct()
                 .ToList();
             double processedCount = 0.0;
             // LastClosedMonth is the highest fiscal month in the whole file, not per cost unit.
-            int lastClosedMonth = susaAccounts.Max(cv => cv.Month);
+            int lastClosedMonth = susaAccounts.Max(account => account.Month);
             foreach (string costUnit in costUnits)
             {
                 for (int month = 1; month < 13; month++)
@@ -292,7 +292,7 @@ namespace CostCenterReadout
                     // this month.
                     IEnumerable<ReadoutCostCenterData.TrialBallanceAccount> monthAccounts = susaAccounts
                         .Where(susaAccount => susaAccount.Month == month && susaAccount.Balance != 0.0 && susaAccount.CostUnit == costUnit);
-                    int accountingYear = susaAccounts.Min(cv => cv.Year);
+                    int accountingYear = susaAccounts.Min(account => account.Year);
                     using (IEnumerator<string> accountNumbers = monthAccounts
                         .Select(account => account.Account)
                         .Distinct().ToList()
@@ -349,7 +349,7 @@ namespace CostCenterReadout
                             }
                             // This check matches on Id only. costUnitRows holds a single cost unit
                             // at a time because it is cleared at the end of each loop pass.
-                            bool exists = costUnitRows.Any((cus => (cus.Id == accountNumber)));
+                            bool exists = costUnitRows.Any(row => row.Id == accountNumber);
                             if (!exists)
                             {
                                 // Both the Id and the Name start out as the account number until

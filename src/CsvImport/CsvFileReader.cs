@@ -31,15 +31,15 @@ namespace CsvImport
                     cr.ValueDelimiter = '"';
                     // The first record is taken before checking HasMoreRecords, so the header row
                     // always lands at index zero. An empty file has none.
-                    string[] header = cr.ReadDataRecord()?.ToArray();
-                    if (header != null)
+                    string[] record = cr.ReadDataRecord()?.ToArray();
+                    if (record != null)
                     {
-                        rows.Add(header);
+                        rows.Add(record);
                     }
                     while (cr.HasMoreRecords)
                     {
-                        header = cr.ReadDataRecord().ToArray();
-                        rows.Add(header);
+                        record = cr.ReadDataRecord().ToArray();
+                        rows.Add(record);
                     }
                 }
             }
