@@ -174,8 +174,7 @@ namespace CostCenterReadout
                     // The first line decides the file type. An empty file gives "" and never
                     // matches.
                     string firstLine;
-                    StreamReader reader = new StreamReader(folder + "\\" + file.Name);
-                    try
+                    using (StreamReader reader = new StreamReader(folder + "\\" + file.Name))
                     {
                         firstLine = reader.ReadLine() ?? "";
                         // A file that matches both prefixes is added only once, because the loop
@@ -188,13 +187,6 @@ namespace CostCenterReadout
                         if (firstLine.StartsWith(secondPrefix))
                         {
                             matches.Add(file.FullName);
-                        }
-                    }
-                    finally
-                    {
-                        if (reader != null)
-                        {
-                            ((IDisposable)reader).Dispose();
                         }
                     }
                 }
@@ -281,7 +273,7 @@ namespace CostCenterReadout
                 .Select(account => account.CostUnit)
                 .Distinct()
                 .ToList();
-            double processedCount = 0.0;
+            int processedCount = 0;
             // LastClosedMonth is the highest fiscal month in the whole file, not per cost unit.
             int lastClosedMonth = susaAccounts.Max(account => account.Month);
             foreach (string costUnit in costUnits)
@@ -323,11 +315,8 @@ namespace CostCenterReadout
                                 }
                                 i++;
                             }
-                            double monthValue = postings.Sum((account => account.Balance));
-                            double openingBalance = openingPostings.Sum((account => account.Balance));
-
-                            string currentAccount = accountNumber;
-                            monthValue = postings.Sum(account => account.Balance);
+                            double monthValue = postings.Sum(account => account.Balance);
+                            double openingBalance = openingPostings.Sum(account => account.Balance);
 
 
 
@@ -354,7 +343,7 @@ namespace CostCenterReadout
                             {
                                 // Both the Id and the Name start out as the account number until
                                 // the names are applied.
-                                ReadoutCostCenterData.AccountRow newRow = new ReadoutCostCenterData.AccountRow(currentAccount, currentAccount);
+                                ReadoutCostCenterData.AccountRow newRow = new ReadoutCostCenterData.AccountRow(accountNumber, accountNumber);
                                 newRow.LastClosedMonth = lastClosedMonth;
                                 newRow.OpeningBalance = openingBalance;
                                 newRow.ClientNumber = costUnit;
@@ -369,9 +358,8 @@ namespace CostCenterReadout
                 // from the current names.
                 ApplyAccountNames(ref costUnitRows, susaPath, mode);
                 allRows.AddRange(costUnitRows);
-                ReadoutCostCenterData.YearData yearData = new ReadoutCostCenterData.YearData();
-                yearData = BuildYearData(costUnitRows);
-                processedCount = processedCount + 1.0;
+                ReadoutCostCenterData.YearData yearData = BuildYearData(costUnitRows);
+                processedCount++;
                 Console.Clear();
                 Console.WriteLine(CurrentStatus);
                 Console.WriteLine(string.Concat(processedCount, " von ", costUnits.Count, " Kostenstellen abgearbeitet."));
@@ -381,9 +369,9 @@ namespace CostCenterReadout
                 // hierarchy. Cost units with no match still count towards allRows and the totals.
                 foreach (var costCenter in costCenters)
                 {
-                    if (costUnit.ToString() == costCenter.Number)
+                    if (costUnit == costCenter.Number)
                     {
-                        WriteYearCsv(yearData, "Kostenstelle_" + costCenter.Name + "_" + costUnit.ToString() + "_", susaDirectory, yearData.Year);
+                        WriteYearCsv(yearData, "Kostenstelle_" + costCenter.Name + "_" + costUnit + "_", susaDirectory, yearData.Year);
                         break;
                     }
                 }
@@ -407,7 +395,7 @@ namespace CostCenterReadout
             int columnOffset = 0;
             int extraColumns = 0;
             bool isShortHeader = false;
-            List<string[]> rows = new List<string[]>();
+            List<string[]> rows;
             CsvImport.CsvFileReader reader = new CsvImport.CsvFileReader();
             reader.ReadFile(filePath, out rows);
             List < ReadoutCostCenterData.TrialBallanceAccount> accounts = new List<ReadoutCostCenterData.TrialBallanceAccount>();
@@ -513,7 +501,7 @@ namespace CostCenterReadout
 
             ApplyCulture();
 
-            List<string[]> lines = new List<string[]>();
+            List<string[]> lines;
             CsvFileReader reader = new CsvFileReader();
             reader.ReadFile(susaPath, out lines);
             // The EA file is read again here to get the account names. Its first line must start
@@ -680,7 +668,7 @@ namespace CostCenterReadout
                     {
                         throw new Exception();
                     }
-                    settings.FiscalYearStartingMonth = Convert.ToInt32(fiscalStartElement.Value);
+                    settings.FiscalYearStartingMonth = startMonth;
                 }
                 catch (Exception)
                 {
@@ -704,7 +692,7 @@ namespace CostCenterReadout
                 {
                     foreach (ReadoutCostCenterData.AccountRow row in rows)
                     {
-                        if (row.ClientNumber.ToString() == costCenter)
+                        if (row.ClientNumber == costCenter)
                         {
                             branchRows.Add(row);
                         }
@@ -825,7 +813,7 @@ namespace CostCenterReadout
                     using (CsvWriter writer = new CsvWriter(stream, Encoding.Default))
                     {
                         writer.ValueSeparator = ';';
-                        writer.ValueDelimiter = new char?('"');
+                        writer.ValueDelimiter = '"';
                         foreach (string[] record in yearData.OutputData)
                         {
                             writer.WriteRecord(record);

@@ -50,7 +50,7 @@ namespace CsvImport
 
             // Returns false only when not a single record was read; a lone header row counts as
             // success.
-            return rows.Count() > 0;
+            return rows.Count > 0;
         }
     }
 }
