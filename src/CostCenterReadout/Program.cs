@@ -296,8 +296,7 @@ namespace CostCenterReadout
                             List<ReadoutCostCenterData.TrialBallanceAccount> postings = new List<ReadoutCostCenterData.TrialBallanceAccount>();
                             List<ReadoutCostCenterData.TrialBallanceAccount> openingPostings = new List<ReadoutCostCenterData.TrialBallanceAccount>();
 
-                            int i = 0;
-                            while (i < susaAccounts.Count)
+                            for (int i = 0; i < susaAccounts.Count; i++)
                             {
                                 if ((susaAccounts[i].Account == accountNumber) && (susaAccounts[i].Month == month) && (susaAccounts[i].CostUnit == costUnit))
                                 {
@@ -313,7 +312,6 @@ namespace CostCenterReadout
                                         postings.Add(susaAccounts[i]);
                                     }
                                 }
-                                i++;
                             }
                             double monthValue = postings.Sum(account => account.Balance);
                             double openingBalance = openingPostings.Sum(account => account.Balance);
@@ -434,10 +432,10 @@ namespace CostCenterReadout
                     {
                         accountNumber = rows[line][0];
                     }
-                    string costUnit;
+                    string costUnit = rows[line][6 + columnOffset];
                     // If the first cost unit column is empty, the next column is used as the cost
                     // unit.
-                    if (string.IsNullOrEmpty(costUnit = rows[line][6 + columnOffset]))
+                    if (string.IsNullOrEmpty(costUnit))
                     {
                         costUnit = rows[line][7 + columnOffset];
                     }

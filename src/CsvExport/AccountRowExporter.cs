@@ -48,18 +48,12 @@ namespace CsvExport
                 // as 115,500.
                 line[6] = ar.YearSum.ToString("0.000", ci);
                 line[7] = ar.OpeningBalance.ToString("0.000", ci);
+                // Months fill columns 8 to 19 of the header.
+                for (int j = 0; j < ar.MonthlyValues.Length; j++)
                 {
-                    int j = 0;
-                    // Months fill columns 8 to 19 of the header.
-                    int k = 8;
-                    while (j < ar.MonthlyValues.Length)
-                    {
-                        line[k] = ar.MonthlyValues[j].ToString("0.000", ci);
-                        j++;
-                        k++;
-                    }
-                    rows.Add(line);
+                    line[8 + j] = ar.MonthlyValues[j].ToString("0.000", ci);
                 }
+                rows.Add(line);
             }
 
             return rows;
